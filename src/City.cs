@@ -176,8 +176,8 @@ public class City : MonoBehaviour {
 				if (ec.activeSelf == false) {
 					continue;
 				}
-				Econome erick = ec.GetComponent<Econome> ();
-				bool transacted = erick.Transact ();
+				Econome econome = ec.GetComponent<Econome> ();
+				bool transacted = econome.Transact ();
 				if (transacted == true) {
 					break;
 				}
