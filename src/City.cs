@@ -177,8 +177,7 @@ public class City : MonoBehaviour {
 					continue;
 				}
 				Econome econome = ec.GetComponent<Econome> ();
-				bool transacted = econome.Transact ();
-				if (transacted == true) {
+				if (econome.Transact ()) {
 					break;
 				}
 			}
